@@ -195,6 +195,7 @@ public class GameController: MonoBehaviour
 		GameOverItemsSetActive(false);
 		GamePlayItemsSetActive(true);
 
+		meerkatController.PrepareMeerkat();
 		meerkatController.SetControl(true);
 		meerkatController.GetComponent<RotateObject>().SetRotate(true);
 
