@@ -704,9 +704,10 @@ public class GameController: MonoBehaviour
     {
         ButtonSound.Play();
 
-        userConsent = 0;
         toggleConsent.isOn = false;
         toggleDoNotTrack.isOn = false;
+        // Set after the toggles, whose listeners set it too, so that 0 is what is saved.
+        userConsent = 0;
 
         PlayerPrefs.SetInt("UserConsent", userConsent);
 
