@@ -705,8 +705,8 @@ public class GameController: MonoBehaviour
         ButtonSound.Play();
 
         toggleConsent.isOn = false;
-        toggleDoNotTrack.isOn = false;
-        // Set after the toggles, whose listeners set it too, so that 0 is what is saved.
+        // Unticked without its listener, which would save full consent and request personalized ads.
+        toggleDoNotTrack.SetIsOnWithoutNotify(false);
         userConsent = 0;
 
         PlayerPrefs.SetInt("UserConsent", userConsent);

@@ -1,8 +1,9 @@
 // Stand-in for the Google Mobile Ads SDK (GoogleMobileAds.Api), which can't be had here: it serves
-// no ad and raises no event. It keeps the live banner and the extras of its last request, where the
-// host's screen print shows them.
+// no ad and raises no event. It prints each request's extras, and keeps the live banner and the
+// extras of its last request, where the host's screen print shows them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GoogleMobileAds.Api
 {
@@ -73,6 +74,7 @@ namespace GoogleMobileAds.Api
         public void LoadAd(AdRequest request)
         {
             this.request = request;
+            Console.WriteLine("ad request " + string.Join(" ", request.extras.Select(pair => pair.Key + " " + pair.Value)));
         }
 
         /// <summary>

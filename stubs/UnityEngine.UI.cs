@@ -31,6 +31,11 @@ namespace UnityEngine.UI
             }
         }
 
+        public void SetIsOnWithoutNotify(bool value)
+        {
+            this.value = value;
+        }
+
         public class ToggleEvent
         {
             internal readonly List<Action<bool>> listeners = new List<Action<bool>>();

@@ -84,8 +84,11 @@ public class GameTests
     [Fact]
     public void WithdrawAfterDoNotTrackRemovesTheBannerAndSavesNoConsent()
     {
-        var screen = Screens(Play(CONSENT + "wait 0.2\ntap menu\ntap donottrack\ntap withdraw\nshow\n"))[0];
+        var screens = Screens(Play(CONSENT + "wait 0.2\ntap menu\ntap donottrack\nshow\ntap withdraw\nshow\n"));
+        var screen = screens[1];
 
+        // Unticking do not track on the way asks for no personalized banner.
+        Assert.DoesNotContain("ad request npa 0", screens[0]);
         Assert.Contains("banner none", screen);
         Assert.True(Shown(screen, "ConsentPopUp"));
         Assert.Contains("UserConsent=0", Prefs);
