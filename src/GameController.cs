@@ -637,8 +637,6 @@ public class GameController: MonoBehaviour
     {
         if (toggleConsent.isOn)
         {
-            userConsent = 2;
-
             consentOkButton.SetActive(true);
         }
         else

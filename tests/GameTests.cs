@@ -55,12 +55,14 @@ public class GameTests
     [Fact]
     public void FirstLaunchAsksConsentAndOkAsksPersonalizedAds()
     {
-        var screens = Screens(Play("show\ntap consent\nshow\ntap ok\nwait 0.2\nshow\n"));
+        var screens = Screens(Play("show\ntap consent\nwait 0.2\nshow\ntap ok\nwait 0.2\nshow\n"));
 
         Assert.True(Shown(screens[0], "ConsentPopUp"));
         Assert.False(Shown(screens[0], "StartButton"));
         Assert.False(Shown(screens[0], "OkButton"));
         Assert.True(Shown(screens[1], "OkButton"));
+        // No ads before OK.
+        Assert.Contains("banner none", screens[1]);
         Assert.False(Shown(screens[2], "ConsentPopUp"));
         Assert.True(Shown(screens[2], "StartButton"));
         Assert.Contains("banner npa 0", screens[2]);
