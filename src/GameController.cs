@@ -79,6 +79,8 @@ public class GameController: MonoBehaviour
     private static bool admobinit = false;
     private static bool askConsent = false;
 
+    private IEnumerator waitForStart;
+
     void Start()
 	{
         // Silences every Debug.Log call in the app, not just this class.
@@ -120,13 +122,14 @@ public class GameController: MonoBehaviour
 
         MenuSound.PlayDelayed(1f);
 
-        StartCoroutine(WaitForStart());
+        waitForStart = WaitForStart();
+        StartCoroutine(waitForStart);
         StartCoroutine(GenericTask());
     }
 
     /// <summary>
-    /// Polls every half second until playing is set, either by the start button or, after a reload,
-    /// already true from the static.
+    /// Polls every half second until playing is set, already true from the static after a reload;
+    /// the start button stops it when it starts the game without a reload.
     /// </summary>
     IEnumerator WaitForStart()
     {
@@ -495,6 +498,7 @@ public class GameController: MonoBehaviour
         }
         else
         {
+            StopCoroutine(waitForStart);
             StartGame();
             Debug.Log("StartGameFromButton: StartGame");
         }

@@ -114,20 +114,22 @@ public class GameTests
     [Fact]
     public void StartPlacesTheMeerkatSpawnsEggsAndTiltSteers()
     {
-        var screens = Screens(Play(CONSENT + "tap start\nshow\ntilt 0.5\nwait 5.3\nshow\n"));
+        var screens = Screens(Play(CONSENT + "tap start\nshow\nwait 2.6\nshow\ntilt 0.5\nwait 2.7\nshow\n"));
 
         Assert.True(Shown(screens[0], "ReturnButton"));
         Assert.False(Shown(screens[0], "StartButton"));
         // Centred, above the top edge (5) by half the renderer's y extent (0.6).
         Assert.Contains("Meerkat at (0.00, 5.30)", screens[0]);
+        // One spawn loop: the first egg at 2 s, the next no sooner than 1 s later.
+        Assert.Single(Regex.Matches(screens[1], @"Egg\(Clone\)"));
 
-        var meerkat = Regex.Match(screens[1], @"Meerkat at \((\S+), \S+ velocity \S+ \S+ spin (\S+)");
+        var meerkat = Regex.Match(screens[2], @"Meerkat at \((\S+), \S+ velocity \S+ \S+ spin (\S+)");
         Assert.True(float.Parse(meerkat.Groups[1].Value) > 0f);
         Assert.True(float.Parse(meerkat.Groups[2].Value) < 0f);
-        var eggs = Regex.Matches(screens[1], @"Egg\(Clone\) at \((\S+),").Select(egg => float.Parse(egg.Groups[1].Value)).ToList();
+        var eggs = Regex.Matches(screens[2], @"Egg\(Clone\) at \((\S+),").Select(egg => float.Parse(egg.Groups[1].Value)).ToList();
         Assert.NotEmpty(eggs);
         Assert.All(eggs, x => Assert.InRange(x, -2.8125f, 2.8125f));
-        Assert.Contains("TimerText \"Time Left:\\n55\"", screens[1]);
+        Assert.Contains("TimerText \"Time Left:\\n55\"", screens[2]);
 
         Assert.Contains("TimerText \"Time:\\n00:00:05\"", Screens(Play("tap start\nwait 5.3\nshow\n", "full"))[0]);
     }
@@ -161,8 +163,8 @@ public class GameTests
     [Fact]
     public void BlackEggIsWorthNothingAndStopsItsStreak()
     {
-        // With the fixed seed, the egg bounced first 27 s into the game turns black.
-        var screens = Screens(Play(CONSENT + "tap start\nwait 2.1\n" + Repeat("bounce\nwait 1\n", 26) + Repeat("bounce\n", 6) + "show\nnest\nshow\n"));
+        // With the fixed seed, the egg bounced first 23 s into the game turns black.
+        var screens = Screens(Play(CONSENT + "tap start\nwait 2.1\n" + Repeat("bounce\nwait 3\n", 7) + Repeat("bounce\n", 6) + "show\nnest\nshow\n"));
 
         Assert.True(Shown(NewestEgg(screens[0]), "BlackEgg"));
         Assert.False(Shown(NewestEgg(screens[0]), "x1"));
