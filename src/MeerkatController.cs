@@ -50,7 +50,6 @@ public class MeerkatController : MonoBehaviour
             speed = level.GetCurrentLevel().GetSpeed();
 
             direction.x = Input.acceleration.x;
-			direction.y = GetComponent<Rigidbody2D>().position.y;
 
 			// Caps the length at 1, so a step moves at most speed × deltaTime, e.g. 8 × 0.02 =
 			// 0.16 units.

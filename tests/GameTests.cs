@@ -123,6 +123,8 @@ public class GameTests
         // One spawn loop: the first egg at 2 s, the next no sooner than 1 s later.
         Assert.Single(Regex.Matches(screens[1], @"Egg\(Clone\)"));
 
+        // Tilt 0.5 at speed 8 moves it 0.08 a step, sideways only.
+        Assert.Contains("Meerkat at (10.80, 5.30)", screens[2]);
         var meerkat = Regex.Match(screens[2], @"Meerkat at \((\S+), \S+ velocity \S+ \S+ spin (\S+)");
         Assert.True(float.Parse(meerkat.Groups[1].Value) > 0f);
         Assert.True(float.Parse(meerkat.Groups[2].Value) < 0f);
