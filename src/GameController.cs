@@ -362,7 +362,7 @@ public class GameController: MonoBehaviour
         highScoreText.text = highScore.ToString("D4");
 
         var hoursH = Mathf.FloorToInt(highScoreTime / 60f / 60f);
-        var minutesH = Mathf.FloorToInt(highScoreTime / 60f);
+        var minutesH = Mathf.FloorToInt(highScoreTime / 60f % 60f);
         var secondsH = Mathf.FloorToInt(highScoreTime % 60f);
 
         // For example, 125 seconds shows as 00:02:05.
@@ -395,7 +395,7 @@ public class GameController: MonoBehaviour
         else
         {
             var hours = Mathf.FloorToInt(time / 60f / 60f);
-            var minutes = Mathf.FloorToInt(time / 60f);
+            var minutes = Mathf.FloorToInt(time / 60f % 60f);
             var seconds = Mathf.FloorToInt(time % 60f);
 
             timerText.text = "Time:\n" + hours.ToString("D2") + ":" + minutes.ToString("D2") + ":" + seconds.ToString("D2");
