@@ -9,7 +9,7 @@ public class PointMultiplier : MonoBehaviour
     
     private int multiplierIndex = 0;
     private int eggPoint = 1;
-    private float collisionTime = 0.1f;
+    private float collisionTime = COLLISION_TIME;
     private int MAX_MULTIPLIERS = 7;
 
     // Start is called before the first frame update
